@@ -324,6 +324,10 @@ namespace Xenon.ImgDrgTxtLstLib {
 					// object passed to DoDragDrop
 					IDataObject ido = new DataObject(System.Windows.Forms.DataFormats.FileDrop, selections);
 
+					// Cleared before DoDragDrop, so no second drag starts until the next left press,
+					// not even from the moves that Mono's drag loop still hands to this list box.
+					mouseDownLocation = Point.Empty;
+
 					// Start the drag region where the data can be drug over.
 					DragDropEffects dde1 =
 						listBox.DoDragDrop(ido,
@@ -340,10 +344,6 @@ namespace Xenon.ImgDrgTxtLstLib {
 							listBox.Items.RemoveAt(selectedIndexes[indexInIndexes]);
 						}
 					}
-
-					// Cleared after DoDragDrop returns, so no second drag starts until the next
-					// left press.
-					mouseDownLocation = Point.Empty;
 				}
 			}
 		}
