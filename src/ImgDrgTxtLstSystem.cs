@@ -523,6 +523,7 @@ namespace Xenon.ImgDrgTxtLstLib {
 							// Each candidate file is fully loaded just to test it, and the loop
 							// keeps going after the first success.
 							Bitmap droppedBitmap = new Bitmap(streamName);
+							droppedBitmap.Dispose();
 							canReadImage = true;
 						}catch(Exception){
 						}
