@@ -312,13 +312,11 @@ namespace Xenon.ImgDrgTxtLstLib {
 					// Setup data object for dragging off. Remember all of the selected items,
 					// and their index for the cases that the element in the list box should disappear
 					// after it has crossed the application.
-					int intPut = 0;
 					for (int intMem = 0; intMem < selectedItems.Count; intMem++) {
 						// Items must be strings holding paths, or this cast throws
 						// InvalidCastException.
-						selections[intPut] = (string)selectedItems[intMem];
-						selectedIndexes[intPut] = listBox.SelectedIndices[intMem];
-						intPut++;
+						selections[intMem] = (string)selectedItems[intMem];
+						selectedIndexes[intMem] = listBox.SelectedIndices[intMem];
 					}
 
 					// object passed to DoDragDrop
