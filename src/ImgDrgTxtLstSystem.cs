@@ -327,13 +327,13 @@ namespace Xenon.ImgDrgTxtLstLib {
 					mouseDownLocation = Point.Empty;
 
 					// Start the drag region where the data can be drug over.
-					DragDropEffects dde1 =
+					DragDropEffects dropEffect =
 						listBox.DoDragDrop(ido,
 											DragDropEffects.All | DragDropEffects.Link);
 
 					// Control this applications handling of the elements dragged off
 					// or things that should happen to elements left behind.
-					if (dde1 == DragDropEffects.Move) {
+					if (dropEffect == DragDropEffects.Move) {
 						// Walks the saved indexes from last to first, so each RemoveAt only shifts
 						// items after positions still waiting to be removed. Only an exact Move
 						// result removes anything; a Copy, a Link or a combined result leaves the
@@ -511,12 +511,12 @@ namespace Xenon.ImgDrgTxtLstLib {
 				debugStatusEntersText = "ファイルのようなものがパネルの上にドラッグされてきました。";
 
 				// Extract the data from the DataObject.
-				Object work2 = e.Data.GetData(DataFormats.FileDrop, false);
+				Object fileDropData = e.Data.GetData(DataFormats.FileDrop, false);
 				bool canReadImage = false;
 				// When FileDrop data is not a string array, e.Effect is left unchanged and the
 				// receive status is empty.
-				if (work2 is string[]) {
-					foreach(string streamName in (string[])work2){
+				if (fileDropData is string[]) {
+					foreach(string streamName in (string[])fileDropData){
 						try{
 							// Each candidate file is fully loaded just to test it, and the loop
 							// keeps going after the first success.
