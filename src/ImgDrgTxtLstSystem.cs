@@ -371,13 +371,13 @@ namespace Xenon.ImgDrgTxtLstLib {
 			Brush brush = new SolidBrush(e.ForeColor);
 
 			//build position info
-			float lineHeight = (e.Bounds.Height - e.Graphics.MeasureString(drawnString, font).Height) / 2;
+			float verticalOffset = (e.Bounds.Height - e.Graphics.MeasureString(drawnString, font).Height) / 2;
 
 			e.Graphics.DrawString(drawnString,
 									font,
 									brush,
 									e.Bounds.X,
-									e.Bounds.Y + lineHeight);
+									e.Bounds.Y + verticalOffset);
 
 			float workWidth = e.Graphics.MeasureString(drawnString, font).Width;
 			// The extent only grows, up to the widest name drawn, truncated to an int.
